@@ -245,7 +245,15 @@ namespace FusekiBot
 
                         // Handlers return the full reply including "= " or "? ", but the parsed id
                         // is not added to it.
-                        output = cmd(commandArg);
+                        try
+                        {
+                            output = cmd(commandArg);
+                        }
+                        catch (Exception ex)
+                        {
+                            // A handler that throws answers "? " and its message.
+                            output = GtpFail + ex.Message;
+                        }
                     }
                     else
                     {
@@ -367,8 +375,7 @@ namespace FusekiBot
 
         private string KnownCommand(string arg)
         {
-            Debug.Assert(false);
-            return GtpSuccess;
+            return GtpSuccess + (commandList.ContainsKey(arg.Trim()) ? "true" : "false");
         }
 
         private string ListCommands(string arg)
