@@ -110,6 +110,10 @@ namespace FusekiBot
             lock(cmdList)
             {
                 cmdList.Add(cmd);
+
+                // Wakes the worker if it waits for a command; a running worker reads the list on
+                // its next pass.
+                Monitor.Pulse(cmdList);
             }
         }
         /// <summary>
@@ -160,8 +164,7 @@ namespace FusekiBot
             /*
              * Starts a new thread if there isn't
              * any active thread.
-             * Interrupt the thread if sleeping.
-             * If thread is already active, do nothing.
+             * SafeCmdListAdd wakes the thread if it waits.
              */
 
             if(workerThread == null)
@@ -170,12 +173,9 @@ namespace FusekiBot
             // Get thread's state.
             System.Threading.ThreadState state = workerThread.ThreadState;
 
-            // Only the first command starts the thread; later ones wake it if it is sleeping, and
-            // a running thread reads the list on its next pass.
+            // Only the first command starts the thread.
             if(state == System.Threading.ThreadState.Unstarted)
                 workerThread.Start();
-            else if(state == System.Threading.ThreadState.WaitSleepJoin)
-                workerThread.Interrupt();
         }
 
 
@@ -189,16 +189,13 @@ namespace FusekiBot
             while(true)
             {
 				// Go to sleep if there are no commands left to execute.
-				if (cmdList.Count == 0)
+				lock (cmdList)
 				{
-					try
+					// Waits until SafeCmdListAdd pulses. The list is checked and the wait begun
+					// under the lock that the pulse is sent under, so the wake-up is not lost.
+					if (cmdList.Count == 0)
 					{
-						// Sleeps until AddCommand interrupts it. An interrupt that lands before
-						// the sleep makes the sleep throw at once, so the wake-up is not lost.
-						Thread.Sleep(Timeout.Infinite);
-					}
-					catch (ThreadInterruptedException)
-					{
+						Monitor.Wait(cmdList);
 					}
 				}
 				
@@ -243,8 +240,8 @@ namespace FusekiBot
                     {
                         Command cmd = commandList[commandName];
 
-                        // Handlers return the full reply including "= " or "? ", but the parsed id
-                        // is not added to it.
+                        // Handlers return the full reply including "= " or "? "; the parsed id is
+                        // added below.
                         try
                         {
                             output = cmd(commandArg);
@@ -258,8 +255,12 @@ namespace FusekiBot
                     else
                     {
                         // Command doesn't exists.
-                        output = "Error: Unknown command.";
+                        output = GtpFail + "unknown command";
                     }
+
+                    // GTP puts the id, when there is one, right after "=" or "?": "=12 ".
+                    if(id != null)
+                        output = output.Substring(0, 1) + id + output.Substring(1);
 
 						
                     // GTP ends every response with an empty line.
@@ -478,7 +479,7 @@ namespace FusekiBot
 			string move = "";
 
             // The first result is the move played. With no result the engine resigns.
-            SearchResult[] sr = Search();
+            SearchResult[] sr = Search(color == Color.black ? GoUtils.Color.Black : GoUtils.Color.White);
 
             if (sr != null && sr.Length > 0)
             {
@@ -564,9 +565,8 @@ namespace FusekiBot
 
                         labelString.Append(String.Format("LABEL {0} {1}\n", coord, letter));
                         // Win percentage counts only games with a known winner, e.g. 30 wins of 40
-                        // decided gives 75. With zero decided games the float result is NaN or
-                        // infinity, and the int cast does not give a usable percentage.
-                        infoString.Append(String.Format("TEXT {0} {1,3}% Win. {2,6} games.\n", letter, (int)(((float)r.NoOfWins / (float)r.NoOfGamesWithWinner) * 100.0f), r.NoOfGames));
+                        // decided gives 75. With zero decided games it shows "?".
+                        infoString.Append(String.Format("TEXT {0} {1,3}% Win. {2,6} games.\n", letter, r.NoOfGamesWithWinner == 0 ? "?" : ((int)(((float)r.NoOfWins / (float)r.NoOfGamesWithWinner) * 100.0f)).ToString(), r.NoOfGames));
                     }
                     
                 }
@@ -590,8 +590,9 @@ namespace FusekiBot
         /// <summary>
         /// Search database for patterns matching the current board.
         /// </summary>
+        /// <param name="color">The side to move; null infers it from the last move.</param>
         /// <returns></returns>
-		private SearchResult[] Search()
+		private SearchResult[] Search(GoUtils.Color? color = null)
 		{
             string black, white;
 
@@ -609,7 +610,7 @@ namespace FusekiBot
             else
                 nextColor = Stone.InvertColor(board.LastMove.Color);
 
-            return pm.Search(black, white, nextColor, BoardSize);
+            return pm.Search(black, white, color ?? nextColor, BoardSize);
 		}
 
 

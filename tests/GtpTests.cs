@@ -97,7 +97,7 @@ namespace FusekiBot.Tests
             Assert.StartsWith("= protocol_version\n", replies[4]);
             Assert.EndsWith("\ngenmove\ngogui-analyze_commands\nfb-info", replies[4]);
             Assert.Equal("= gfx/Show Information/fb-info", replies[5]);
-            Assert.Equal("Error: Unknown command.", replies[6]);
+            Assert.Equal("? unknown command", replies[6]);
             Assert.Equal("= ", replies[7]);
         }
 
