@@ -475,11 +475,12 @@ namespace FusekiBot
         private string Genmove(string arg)
         {
             Color color = ParseColor(arg);
+            GoUtils.Color stoneColor = color == Color.black ? GoUtils.Color.Black : GoUtils.Color.White;
 
 			string move = "";
 
             // The first result is the move played. With no result the engine resigns.
-            SearchResult[] sr = Search(color == Color.black ? GoUtils.Color.Black : GoUtils.Color.White);
+            SearchResult[] sr = Search(stoneColor);
 
             if (sr != null && sr.Length > 0)
             {
@@ -494,7 +495,7 @@ namespace FusekiBot
                 {
                     // The stone is placed with the matcher's y before the flip, so the board
                     // matches what Play stores.
-                    Stone s = new Stone(x, y, color == Color.black ? GoUtils.Color.Black : GoUtils.Color.White);
+                    Stone s = new Stone(x, y, stoneColor);
 
                     board.AddStone(s);
 
