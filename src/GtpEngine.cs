@@ -138,7 +138,7 @@ namespace FusekiBot
         /// Reads without removing, so AddCommand sees a non-empty list and a later line cannot be
         /// skipped.
         /// </summary>
-        private string SafeCmdListGetFirstFirst()
+        private string SafeCmdListGetFirst()
         {
             lock (cmdList)
             {
@@ -201,7 +201,7 @@ namespace FusekiBot
 				
                 string input;
 
-                if((input = SafeCmdListGetFirstFirst())!=null)
+                if((input = SafeCmdListGetFirst())!=null)
                 {
                     // Group 1 is an optional numeric id, group 2 a name that may hold one hyphen
                     // (e.g. "fb-info"), and group 3 the rest as arguments. For "12 play b d4": id
