@@ -311,8 +311,8 @@ namespace FusekiBot
 				{
 					position = position.ToLower();
 					
-					// 97 is 'a', so 'a' becomes 0.
-					x = position[0]-97;
+					// 'a' becomes 0.
+					x = position[0]-'a';
 
 					// Correct for letter I.
 					if (x >= 8)
@@ -561,8 +561,8 @@ namespace FusekiBot
                         sy = BoardSize - 1 - sy;
 
                         string coord = CoordinateComposantsToGtp(sx, sy);
-                        // 65 is 'A', so candidates get labels A, B, C in result order.
-                        string letter = String.Format("{0}", (char)(i + 65));
+                        // Candidates get labels A, B, C in result order.
+                        string letter = String.Format("{0}", (char)(i + 'A'));
 
                         labelString.Append(String.Format("LABEL {0} {1}\n", coord, letter));
                         // Win percentage counts only games with a known winner, e.g. 30 wins of 40
@@ -625,8 +625,8 @@ namespace FusekiBot
             }
 
 
-            // 65 is 'A'; columns from 'I' on skip one letter, so x=8 gives 'J'.
-            char cx = (char)(x + 65);
+            // Columns from 'I' on skip one letter, so x=8 gives 'J'.
+            char cx = (char)(x + 'A');
             if (cx >= 'I')
             {
                 cx++;
