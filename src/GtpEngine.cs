@@ -264,9 +264,7 @@ namespace FusekiBot
 
 						
                     // GTP ends every response with an empty line.
-                    string msg = output + "\n\n";
-
-                    Console.Write(msg);
+                    Console.Write(output + "\n\n");
                     
                     // The quit reply is written first so the controller receives its
                     // acknowledgement before the process exits.
@@ -567,13 +565,13 @@ namespace FusekiBot
                         labelString.Append(String.Format("LABEL {0} {1}\n", coord, letter));
                         // Win percentage counts only games with a known winner, e.g. 30 wins of 40
                         // decided gives 75. With zero decided games it shows "?".
-                        infoString.Append(String.Format("TEXT {0} {1,3}% Win. {2,6} games.\n", letter, r.NoOfGamesWithWinner == 0 ? "?" : ((int)(((float)r.NoOfWins / (float)r.NoOfGamesWithWinner) * 100.0f)).ToString(), r.NoOfGames));
+                        infoString.Append(String.Format("TEXT {0} {1,3}% Win. {2,6} games.\n", letter, r.NoOfGamesWithWinner == 0 ? "?" : ((int)(((float)r.NoOfWins / r.NoOfGamesWithWinner) * 100.0f)).ToString(), r.NoOfGames));
                     }
                     
                 }
 
                 // Removes the final newline.
-                infoString.Remove(infoString.Length - 1, 1).ToString();
+                infoString.Remove(infoString.Length - 1, 1);
 
                 tmpString = labelString.ToString() + infoString.ToString();
             }
@@ -617,8 +615,6 @@ namespace FusekiBot
 
         private string CoordinateComposantsToGtp(int x, int y)
         {
-            string ret;
-            
             if(x == -1 && y == -1)
             {
                 return GtpPass;
@@ -635,9 +631,7 @@ namespace FusekiBot
             // Turns zero-based y into GTP's 1-based row.
             ++y;
 
-            ret = String.Format("{0}{1}", cx, y);
-
-			return ret;
+            return String.Format("{0}{1}", cx, y);
         }
 
     }
